@@ -52,10 +52,10 @@ public static class GameScenes
 
     static void BuildLevel(int number, bool unlockAll)
     {
-        // Ground: the floor is cut by the pit at z 31..34, where the trap platform lies.
-        Solid("FloorA", new Vector3(0f, -2f, 13f), new Vector3(20f, 4f, 36f));
-        Solid("FloorB", new Vector3(0f, -2f, 49.5f), new Vector3(20f, 4f, 31f));
-        Solid("PitFloor", new Vector3(0f, -3.5f, 32.5f), new Vector3(20f, 1f, 3f));
+        // Ground: the floor is cut by the pit at z 40..43, where the trap platform lies.
+        Solid("FloorA", new Vector3(0f, -2f, 17.5f), new Vector3(20f, 4f, 45f));
+        Solid("FloorB", new Vector3(0f, -2f, 59f), new Vector3(20f, 4f, 32f));
+        Solid("PitFloor", new Vector3(0f, -3.5f, 41.5f), new Vector3(20f, 1f, 3f));
         GameObject spawn = Obj("SpawnPoint");
 
         GameObject player = BuildPlayer(unlockAll, out GameObject camera);
@@ -201,45 +201,45 @@ public static class GameScenes
         talk.AddComponent<DialogueTrigger>().dialogueData = dialogue;
 
         for (int slot = 0; slot < 4; slot++)
-            PickupStand(slot, new Vector3(0f, 0f, 7f + 3f * slot));
+            PickupStand(slot, new Vector3(0f, 0f, 7f + 6f * slot));
 
         HackDevice("DashDevice", -1.5f, HackableBoost.BoostType.DashBoost);
         HackDevice("JumpDevice", 0f, HackableBoost.BoostType.JumpBoost);
         HackDevice("GravityDevice", 1.5f, HackableBoost.BoostType.GravityBoost);
 
-        GameObject checkpoint = Trigger("Checkpoint", new Vector3(0f, 0f, 27f), new Vector3(20f, 3f, 1f));
+        GameObject checkpoint = Trigger("Checkpoint", new Vector3(0f, 0f, 36f), new Vector3(20f, 3f, 1f));
         var cp = checkpoint.AddComponent<Checkpoint>();
         cp.activateSound = Clip("CheckpointOn");
         cp.activeIndicator = Obj("CheckpointLit", checkpoint);
         cp.inactiveIndicator = Obj("CheckpointDim", checkpoint);
 
-        Solid("TrapPlatform", new Vector3(0f, -0.5f, 32.5f), new Vector3(20f, 1f, 3f)).AddComponent<TrapPlatform>().dropDelay = 1f;
+        Solid("TrapPlatform", new Vector3(0f, -0.5f, 41.5f), new Vector3(20f, 1f, 3f)).AddComponent<TrapPlatform>().dropDelay = 1f;
 
-        GameObject block = Solid("FallingBlock", new Vector3(0f, 6.5f, 40f), new Vector3(2f, 1f, 2f));
+        GameObject block = Solid("FallingBlock", new Vector3(0f, 6.5f, 49f), new Vector3(2f, 1f, 2f));
         block.AddComponent<MeshRenderer>();
         var trap = block.AddComponent<FallingTrapObject>();
         trap.randomVelocityStrength = 0f;
         trap.randomAngularStrength = 0f;
-        GameObject ground = Trigger("FallingTrapTrigger", new Vector3(0f, 0f, 40f), new Vector3(4f, 1f, 2f));
+        GameObject ground = Trigger("FallingTrapTrigger", new Vector3(0f, 0f, 49f), new Vector3(4f, 1f, 2f));
         trap.linkedTrigger = ground.AddComponent<FallingTrapTrigger>();
         trap.linkedTrigger.trap = trap;
 
-        GameObject halo = Obj("Halo", null, new Vector3(-4f, 1f, 46f));
+        GameObject halo = Obj("Halo", null, new Vector3(-4f, 1f, 55f));
         halo.AddComponent<Animator>();
         halo.AddComponent<Animation>();
         halo.AddComponent<Halo_Trigger>();
         Obj("HaloRing", halo).AddComponent<MeshRenderer>().enabled = false;
         Obj("HaloGlow", halo).AddComponent<MeshRenderer>().enabled = false;
 
-        GameObject wheel = Obj("Wheel", null, new Vector3(4f, 1f, 46f));
+        GameObject wheel = Obj("Wheel", null, new Vector3(4f, 1f, 55f));
         wheel.AddComponent<Rigidbody>().useGravity = false;
         var wheelController = wheel.AddComponent<ExampleWheelController>();
         wheelController.acceleration = 20f;
         wheelController.motionVectorRenderer = wheel.AddComponent<MeshRenderer>();
 
-        Obj("Wind", null, new Vector3(-4f, 0f, 50f)).AddComponent<Wind>();
+        Obj("Wind", null, new Vector3(-4f, 0f, 59f)).AddComponent<Wind>();
 
-        GameObject goal = Trigger("Goal", new Vector3(0f, 0f, 55f), new Vector3(20f, 3f, 2f));
+        GameObject goal = Trigger("Goal", new Vector3(0f, 0f, 64f), new Vector3(20f, 3f, 2f));
         goal.AddComponent<LevelGoal>().completionSound = Clip("GoalReached");
     }
 
@@ -260,7 +260,7 @@ public static class GameScenes
 
     static void HackDevice(string name, float x, HackableBoost.BoostType type)
     {
-        GameObject device = Obj(name, null, new Vector3(x, 1.6f, 22f));
+        GameObject device = Obj(name, null, new Vector3(x, 1.6f, 31f));
         device.layer = HackLayer;
         var col = device.AddComponent<BoxCollider>();
         col.size = new Vector3(1f, 1f, 0.4f);

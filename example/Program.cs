@@ -120,6 +120,11 @@ public static class Program
             var wheel = g.GetComponent<ExampleWheelController>();
             if (wheel != null)
                 Console.WriteLine($"wheel spin {F(g.GetComponent<Rigidbody>().angularVelocity.x)} rad/s   motion amount {F(wheel.motionVectorRenderer.material.GetFloat(Shader.PropertyToID("_MotionAmount")))}");
+            if (g.GetComponent<HackableBoost>() is HackableBoost device)
+            {
+                Color c = g.GetComponent<Renderer>().material.color;
+                Console.WriteLine($"device {g.name}: {(c == device.highlightColor ? "highlighted" : c == device.hackedColor ? "hacked" : "normal")}");
+            }
             if (g.GetComponent<FallingTrapObject>() != null) Console.WriteLine($"falling block at {g.transform.position}");
             if (g.GetComponent<Checkpoint>() is Checkpoint cp && cp.IsActive) Console.WriteLine($"checkpoint {g.name} active");
         }

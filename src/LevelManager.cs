@@ -395,11 +395,12 @@ public class LevelManager : MonoBehaviour
         // 等待淡出完成
         yield return new WaitForSecondsRealtime(ScreenFader.Instance.fadeOutDuration);
 
-        // 激活场景
-        preloadedOperation.allowSceneActivation = true;
+        // 激活场景（场景加载完成时 OnSceneLoaded 会清空 preloadedOperation，先保存引用）
+        AsyncOperation operation = preloadedOperation;
+        operation.allowSceneActivation = true;
 
         // 等待场景完全加载
-        while (!preloadedOperation.isDone)
+        while (!operation.isDone)
         {
             yield return null;
         }

@@ -43,12 +43,13 @@ namespace UnityEngine
         public static void Hold(params KeyCode[] keys) { foreach (KeyCode k in keys) Input.Hold(k); }
         public static void Release(params KeyCode[] keys) { foreach (KeyCode k in keys) Input.Release(k); }
 
-        /// <summary>Down for one frame.</summary>
+        /// <summary>Down for one frame, up the next.</summary>
         public static void Press(params KeyCode[] keys)
         {
             Hold(keys);
             Frame();
             Release(keys);
+            Frame();
         }
 
         public static void MoveMouse(float dx, float dy) => Input.MoveMouse(dx, dy);
