@@ -35,6 +35,29 @@ public class MaskTests
     }
 
     [Fact]
+    public void TheMaskPanelSwapsAtOnceWhileShownAndFadesOutAfterItsTimeOrOnUnequip()
+    {
+        Game.PlayLevel2();
+        var panel = Game.Get<CanvasGroup>("MaskPanel");
+        Engine.Press(KeyCode.Alpha1);
+        Engine.Wait(1.15f);
+        Assert.InRange(panel.alpha, 0.01f, 0.99f);
+        Engine.Wait(0.2f);
+        Assert.Equal(1f, panel.alpha);
+        Engine.Press(KeyCode.Alpha2);
+        Assert.Equal(1f, panel.alpha);
+        Assert.Equal("重力面具", Game.Get<Text>("MaskName").text);
+        Engine.Wait(2.3f);
+        Assert.Equal(0f, panel.alpha);
+
+        Engine.Press(KeyCode.Alpha1);
+        Engine.Wait(1.4f);
+        Engine.Press(KeyCode.Alpha5);
+        Engine.Wait(0.3f);
+        Assert.Equal(0f, panel.alpha);
+    }
+
+    [Fact]
     public void SwitchingWaitsForTheCooldownAndIgnoresTheWornSlot()
     {
         Game.PlayLevel2();
