@@ -38,17 +38,12 @@ namespace UnityEngine
     public sealed class TextAreaAttribute : PropertyAttribute
     {
         public readonly int minLines, maxLines;
-        public TextAreaAttribute() { minLines = 3; maxLines = 3; }
         public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
     }
 
     // Used as [HideInInspector].
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class HideInInspectorAttribute : Attribute { }
-
-    // Used as [SerializeField].
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeFieldAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponentAttribute : Attribute
@@ -61,10 +56,5 @@ namespace UnityEngine
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
-        public string fileName { get; set; }
-        public int order { get; set; }
     }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
 }

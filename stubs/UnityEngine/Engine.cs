@@ -103,7 +103,7 @@ namespace UnityEngine
             Input.Clear();
             AudioSource.clipsAtPoint.Clear();
             GUI.labels.Clear();
-            Time.now = Time.unscaledNow = Time.fixedNow = 0;
+            Time.now = Time.unscaledNow = 0;
             Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.timeScale = 1f;
             Time.frameCount = 0;
@@ -140,7 +140,6 @@ namespace UnityEngine
             while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6)
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
-                Time.fixedNow += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 foreach (MonoBehaviour mb in Live()) Send(mb, "FixedUpdate");
                 Physics.Step(Time.fixedDeltaTime);

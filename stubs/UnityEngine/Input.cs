@@ -73,10 +73,8 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double now, unscaledNow, fixedNow;
+        internal static double now, unscaledNow;
         public static float time => (float)now;
-        public static float unscaledTime => (float)unscaledNow;
-        public static float fixedTime => (float)fixedNow;
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
@@ -100,7 +98,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static bool isPlaying => true;
         public static void Quit() => Engine.QuitRequested = true;
     }
 

@@ -9,7 +9,7 @@ namespace UnityEngine
     [Flags]
     public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration }
 
     internal struct Box
     {
@@ -31,7 +31,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         internal virtual Box WorldBox => new Box(transform.position, Vector3.zero);
         internal bool Counts => enabled && !destroyed && gameObject != null && !gameObject.destroyed && gameObject.activeInHierarchy;
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
 
     public class BoxCollider : Collider
@@ -100,27 +99,20 @@ namespace UnityEngine
             isGrounded = (flags & CollisionFlags.Below) != 0;
             collisionFlags = flags;
             foreach (Collider c in touched.Distinct())
-                Engine.SendMessage(gameObject, "OnControllerColliderHit", new ControllerColliderHit { controller = this, collider = c, moveDirection = motion.normalized, point = transform.position });
+                Engine.SendMessage(gameObject, "OnControllerColliderHit", new ControllerColliderHit { collider = c });
             return flags;
         }
     }
 
     public class ControllerColliderHit
     {
-        public CharacterController controller { get; internal set; }
         public Collider collider { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Vector3 point { get; internal set; }
-        public Vector3 moveDirection { get; internal set; }
     }
 
     public class Collision
     {
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public class Rigidbody : Component
@@ -130,14 +122,10 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public float maxAngularVelocity { get; set; } = 7f;
-        public float mass { get; set; } = 1f;
         internal Vector3 torque;
 
-        public void AddRelativeTorque(Vector3 t, ForceMode mode = ForceMode.Force)
-        {
-            Vector3 world = transform.rotation * t;
-            torque += mode == ForceMode.Force || mode == ForceMode.Impulse ? world / mass : world;
-        }
+        /// <summary>Taken as an acceleration, applied at the next physics step.</summary>
+        public void AddRelativeTorque(Vector3 t, ForceMode mode) => torque += transform.rotation * t;
     }
 
     public struct Ray
@@ -153,7 +141,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider?.transform;
     }
 
     public struct LayerMask
@@ -167,7 +154,6 @@ namespace UnityEngine
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         static readonly HashSet<(Collider, Collider)> triggerPairs = new HashSet<(Collider, Collider)>();
         static readonly HashSet<(Collider, Collider)> contactPairs = new HashSet<(Collider, Collider)>();
