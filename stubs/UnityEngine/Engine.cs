@@ -318,10 +318,12 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e)
                 {
+                    // As in Unity, an exception ends the whole coroutine.
                     Debug.LogException(e);
-                    more = false;
                     co.stack.Clear();
-                    co.stack.Push(top);
+                    co.done = true;
+                    co.owner.coroutines.Remove(co);
+                    return;
                 }
                 if (!more)
                 {
