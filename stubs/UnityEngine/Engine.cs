@@ -170,7 +170,8 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => objects.Add(go);
         internal static List<GameObject> LiveObjects() => objects.Where(g => !g.destroyed).ToList();
-        static IEnumerable<T> Components<T>() => LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
+        /// <summary>The components of a type on the live objects that are active in the hierarchy.</summary>
+        internal static List<T> Components<T>() => LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
 
         static bool IsLive(MonoBehaviour mb) => mb.awoken && !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy;
         static List<MonoBehaviour> Live() => scripts.Where(IsLive).ToList();

@@ -159,7 +159,7 @@ namespace UnityEngine
         static readonly HashSet<(Collider, Collider)> contactPairs = new HashSet<(Collider, Collider)>();
 
         internal static IEnumerable<Collider> All() =>
-            Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider>()).Where(c => c.Counts).ToList();
+            Engine.Components<Collider>().Where(c => c.Counts).ToList();
 
         internal static List<Collider> Solids(GameObject except) => All().Where(c => !c.isTrigger && c.gameObject != except).ToList();
 
@@ -238,8 +238,7 @@ namespace UnityEngine
         /// <summary>One fixed step: bodies move, then new contacts and trigger overlaps send their messages.</summary>
         internal static void Step(float dt)
         {
-            var bodies = Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).Where(r => !r.destroyed).ToList();
-            foreach (Rigidbody rb in bodies)
+            foreach (Rigidbody rb in Engine.Components<Rigidbody>().Where(r => !r.destroyed))
             {
                 rb.angularVelocity += rb.torque * dt;
                 rb.torque = Vector3.zero;
