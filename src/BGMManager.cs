@@ -131,10 +131,6 @@ public class BGMManager : MonoBehaviour
         {
             float t = _audioSource.time;
 
-            // Leaves the loop if playback stops without a clip change.
-            if (!_audioSource.isPlaying)
-                break;
-
             // 淡出阶段：接近曲目结尾
             if (t >= fadeOutStart)
             {
@@ -155,8 +151,8 @@ public class BGMManager : MonoBehaviour
                 _audioSource.volume = _targetVolume;
             }
 
-            // 接近循环边界时停止并从头播放
-            if (t >= len - 0.05f)
+            // 接近循环边界时停止并从头播放；曲目在一帧内播完（卡顿、低帧率）而停下时同样从头播放
+            if (t >= len - 0.05f || !_audioSource.isPlaying)
             {
                 _audioSource.Stop();
                 _audioSource.time = 0f;

@@ -137,12 +137,13 @@ public class DialogueManager : MonoBehaviour
 
         // 使用行内字体或默认字体
         Font useFont = line.font != null ? line.font : defaultFont;
-        // Switching font between lines drops textStyle; InitStyles rebuilds it on the next call.
+        // Switching font between lines drops textStyle, and InitStyles rebuilds it with the new
+        // font before this frame draws.
         if (useFont != currentFont)
         {
             currentFont = useFont;
-            // This frame draws with a null style, which falls back to the default label style.
-            textStyle = null; // 下一帧重建样式
+            textStyle = null;
+            InitStyles();
         }
 
         // 背景框

@@ -68,6 +68,10 @@ public class DialogueTrigger : MonoBehaviour
         onDialogueStart?.Invoke();
         // Runs with no per-call callbacks; the end is caught through the OnDialogueEnd event.
         DialogueManager.Instance.StartDialogue(dialogueData);
+
+        // 对话数据为空时不会开始对话，也不会触发结束事件：立即恢复玩家控制
+        if (!DialogueManager.Instance.IsDialogueActive)
+            OnDialogueEnded();
     }
 
     private void OnDialogueEnded()

@@ -278,6 +278,8 @@ public class FPSMotor : MonoBehaviour, IPlayerMotor
         {
             dashTimer = 0f;
             dashMomentum = Vector3.zero;
+            // 否则下一帧会当作 Dash 正常结束，又恢复保留的速度
+            wasDashing = false;
         }
 
         // 8) 检查 Hack 强化是否过期
@@ -349,6 +351,8 @@ public class FPSMotor : MonoBehaviour, IPlayerMotor
         if (grounded || canCoyote)
         {
             DoJump();
+            // 起跳即用掉土狼时间，之后的按键只能算空中跳
+            lastGroundedTime = -999f;
             // Clearing the timestamp stops one press from firing again on the following frames.
             lastJumpPressedTime = -999f;
             return;

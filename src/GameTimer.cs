@@ -121,6 +121,10 @@ public class GameTimer : MonoBehaviour
             LevelManager.Instance.OnLevelCompleted -= OnLevelCompleted;
             LevelManager.Instance.OnLevelStarted += OnLevelStarted;
             LevelManager.Instance.OnLevelCompleted += OnLevelCompleted;
+
+            // 回到主菜单时停止计时（离开关卡时放行的预加载关卡会开始计时）
+            if (IsRunning && scene.name == LevelManager.Instance.mainMenuSceneName)
+                StopTimer();
         }
     }
     

@@ -23,6 +23,9 @@ public class Halo_Trigger : MonoBehaviour
         //Activation (mouse click or other input like triggerbox)
         if (Input.GetMouseButtonDown(0)) {
 
+            // A hide still pending from a right click would switch the renderers off again.
+            StopAllCoroutines();
+
             //ATTENTION!!!
             //Ensure a renderer is switched on
             //Otherwise the entire effect won't be visible because if THIS GameObject is turned off (renderer inside) - the Animation will be off too

@@ -251,6 +251,10 @@ public class LevelManager : MonoBehaviour
             yield return new WaitForSecondsRealtime(ScreenFader.Instance.fadeOutDuration);
         }
 
+        // 预加载的场景停在90%时会让之后的加载一直排在它后面，先放行它，本次加载随后替换它
+        if (preloadedOperation != null)
+            preloadedOperation.allowSceneActivation = true;
+
         // 开始异步加载
         AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName);
         // Dividing by 0.9 maps Unity's load range to 0–1, for example a raw progress of 0.45 shows
@@ -323,12 +327,15 @@ public class LevelManager : MonoBehaviour
         {
             // 是最后一关，预加载主菜单
             yield return new WaitForSeconds(preloadDelay);
+            // 等待期间已换了关卡（放行的预加载场景也会开始关卡）：不再预加载
+            if (CurrentLevelIndex + 1 != nextIndex) yield break;
             yield return StartCoroutine(PreloadSceneCoroutine(mainMenuSceneName, -1));
         }
         else
         {
             // 预加载下一关
             yield return new WaitForSeconds(preloadDelay);
+            if (CurrentLevelIndex + 1 != nextIndex) yield break;
             yield return StartCoroutine(PreloadSceneCoroutine(levelSceneNames[nextIndex], nextIndex));
         }
     }

@@ -75,12 +75,14 @@ public class MaskManager : MonoBehaviour
 
     void OnEnable()
     {
-        // 首次仍保持不装备：不要自动装
+        // 首次仍保持不装备：不要自动装；禁用时卸下的面具效果在重新启用时恢复
+        if (current >= 0) Equip(current);
     }
 
     void OnDisable()
     {
-        // Undoes the equipped mask's effects when disabled; current itself is left unchanged.
+        // Undoes the equipped mask's effects when disabled; current itself is left unchanged, and
+        // OnEnable equips it again.
         if (current >= 0) Unequip(current);
     }
 

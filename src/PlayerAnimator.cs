@@ -125,11 +125,13 @@ public class PlayerAnimator : MonoBehaviour
             maskManager.OnInspectChanged -= OnInspectChanged;
         }
         
-        // A stopped sequence never raises OnMaskWearComplete for that mask.
+        // A stopped sequence never raises OnMaskWearComplete for that mask, and no longer blocks
+        // pickups once enabled again.
         if (wearMaskCoroutine != null)
         {
             StopCoroutine(wearMaskCoroutine);
             wearMaskCoroutine = null;
+            isPlayingWearMask = false;
         }
     }
     

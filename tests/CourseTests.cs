@@ -139,10 +139,16 @@ public class CourseTests
         var manager = DialogueManager.Instance;
         int ended = 0;
         manager.OnDialogueEnd += () => ended++;
-        manager.StartDialogue(ScriptableObject.CreateInstance<DialogueData>());
+        var trigger = Game.Get<DialogueTrigger>("DialogueTrigger");
+        DialogueData lines = trigger.dialogueData;
+        trigger.dialogueData = ScriptableObject.CreateInstance<DialogueData>();
+        Game.WalkTo(4f);
         Assert.False(manager.IsDialogueActive);
+        Assert.True(Game.Get<FPSLook>("Player").enabled);
 
-        Game.Get<DialogueTrigger>("DialogueTrigger").ResetTrigger();
+        trigger.dialogueData = lines;
+        trigger.ResetTrigger();
+        Game.Player.transform.position = Vector3.zero;
         Engine.Hold(KeyCode.W);
         Game.FrameUntil(() => manager.IsDialogueActive);
         Engine.Release(KeyCode.W);

@@ -114,6 +114,16 @@ public class MaskTests
         Assert.Contains("Dash", Game.Sounds(Game.Player));
         Engine.Wait(1.5f);
         Assert.Equal(0f, Motor.Velocity.magnitude, 3);
+
+        while (DialogueManager.Instance.IsDialogueActive) Engine.Press(KeyCode.Space);
+        var wall = new GameObject("Wall");
+        wall.AddComponent<BoxCollider>().size = new Vector3(20f, 4f, 1f);
+        wall.transform.position = Game.Position + new Vector3(0f, 1f, 3f);
+        Motor.Dash(new Vector3(1f, 0f, 1f), 24f, 0.3f);
+        Engine.Wait(0.3f);
+        float x = Game.Position.x;
+        Engine.Wait(0.5f);
+        Assert.Equal(x, Game.Position.x, 2);
     }
 
     [Fact]
@@ -289,5 +299,13 @@ public class MaskTests
         Engine.MoveMouse(20f, 0f);
         Engine.Frame();
         Assert.Equal(40f, Game.Player.transform.eulerAngles.y, 2);
+
+        var animator = Game.Player.GetComponent<PlayerAnimator>();
+        Engine.Press(KeyCode.Alpha2);
+        Engine.Wait(0.5f);
+        animator.enabled = false;
+        animator.enabled = true;
+        Engine.Press(KeyCode.Y);
+        Assert.True(Masks.IsInspecting);
     }
 }

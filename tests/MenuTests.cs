@@ -78,6 +78,19 @@ public class MenuTests
     }
 
     [Fact]
+    public void AfterARestartNextStillTakesThePreloadedNextLevel()
+    {
+        Game.PlayLevel1();
+        Game.RunToGoal();
+        Engine.Click("RestartButton");
+        Engine.Wait(2f);
+        Game.RunToGoal();
+        Engine.Click("NextButton");
+        Engine.Wait(2f);
+        Assert.Equal("Level2", Scene);
+    }
+
+    [Fact]
     public void NextAfterTheLastLevelReturnsToTheMenu()
     {
         Game.PlayLevel2();
@@ -150,5 +163,11 @@ public class MenuTests
         Assert.True(music.isPlaying);
         Assert.InRange(music.volume, 0.02f, 0.12f);
         Assert.Equal(2, music.Played.Count);
+
+        Assert.True(Game.FrameUntil(() => music.time >= 19.9f));
+        Engine.Frame(0.2f);
+        Engine.Frame();
+        Assert.True(music.isPlaying);
+        Assert.Equal(3, music.Played.Count);
     }
 }

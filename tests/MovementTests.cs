@@ -37,6 +37,11 @@ public class MovementTests
     public void AJumpStillCountsJustAfterLeavingTheGroundButNotLater()
     {
         Game.PlayLevel1();
+        Engine.Press(KeyCode.Space);
+        Engine.Press(KeyCode.Space);
+        Assert.Equal(1, Count("Jump"));
+        Game.FrameUntil(() => Game.Motor.IsGrounded);
+
         var platform = Engine.Find("TrapPlatform");
         Game.WalkTo(41f);
         Game.FrameUntil(() => !platform.activeSelf);

@@ -47,7 +47,8 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>
         /// Loads under way advance 0 → 0.9 over three frames; the first one that stood at 0.9 with
-        /// allowSceneActivation since the last frame is swapped in.
+        /// allowSceneActivation since the last frame is swapped in. One held at 0.9 without it keeps
+        /// every later load waiting behind it, as in Unity.
         /// </summary>
         internal static void Advance()
         {
@@ -55,7 +56,7 @@ namespace UnityEngine.SceneManagement
             {
                 if (op.progress >= 0.9f)
                 {
-                    if (!op.allowSceneActivation) continue;
+                    if (!op.allowSceneActivation) return;
                     loads.Remove(op);
                     Activate(op.sceneName, op);
                     return;
