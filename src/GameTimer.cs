@@ -203,7 +203,7 @@ public class GameTimer : MonoBehaviour
     }
     
     /// <summary>
-    /// 获取格式化后的时间字符串（分:秒.毫秒）
+    /// 获取格式化后的时间字符串（分:秒.百分之一秒）
     /// </summary>
     public string GetFormattedTime()
     {
@@ -219,10 +219,10 @@ public class GameTimer : MonoBehaviour
     {
         int minutes = Mathf.FloorToInt(timeInSeconds / 60f);
         int seconds = Mathf.FloorToInt(timeInSeconds % 60f);
-        // Despite the name, this is hundredths: 75.456 seconds gives "01:15.45".
-        int milliseconds = Mathf.FloorToInt((timeInSeconds * 100f) % 100f);
+        // Hundredths of a second: 75.456 seconds gives "01:15.45".
+        int hundredths = Mathf.FloorToInt((timeInSeconds * 100f) % 100f);
         
         // Minutes widen past two digits after 99 minutes rather than wrapping.
-        return $"{minutes:00}:{seconds:00}.{milliseconds:00}";
+        return $"{minutes:00}:{seconds:00}.{hundredths:00}";
     }
 }
