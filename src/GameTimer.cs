@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// 游戏内计时器
@@ -55,7 +56,7 @@ public class GameTimer : MonoBehaviour
         {
             // Resets time to zero, so a scene reload mid-level restarts the count.
             StartTimer();
-            UnityEngine.Debug.Log("[GameTimer] 检测到已在关卡中，自动开始计时");
+            Debug.Log("[GameTimer] 检测到已在关卡中，自动开始计时");
         }
     }
     
@@ -88,7 +89,7 @@ public class GameTimer : MonoBehaviour
         }
         
         // 订阅场景加载事件
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
+        SceneManager.sceneLoaded += OnSceneLoaded;
     }
     
     /// <summary>
@@ -103,13 +104,13 @@ public class GameTimer : MonoBehaviour
         }
         
         // 取消场景加载事件订阅
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneLoaded -= OnSceneLoaded;
     }
     
     /// <summary>
     /// 场景加载完成时重新订阅事件
     /// </summary>
-    private void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         // 重新订阅关卡事件（防止场景切换后订阅丢失）
         if (LevelManager.Instance != null)
@@ -134,7 +135,7 @@ public class GameTimer : MonoBehaviour
         if (IsRunning)
         {
             // Scaled delta time, so the timer halts when Time.timeScale is zero.
-            CurrentTime += UnityEngine.Time.deltaTime;
+            CurrentTime += Time.deltaTime;
             // Fires every frame while running.
             OnTimeUpdated?.Invoke(CurrentTime);
         }
@@ -164,7 +165,7 @@ public class GameTimer : MonoBehaviour
         // Always restarts from zero; use ResumeTimer to continue.
         CurrentTime = 0f;
         IsRunning = true;
-        UnityEngine.Debug.Log("[GameTimer] 计时开始");
+        Debug.Log("[GameTimer] 计时开始");
     }
     
     /// <summary>
@@ -173,7 +174,7 @@ public class GameTimer : MonoBehaviour
     public void StopTimer()
     {
         IsRunning = false;
-        UnityEngine.Debug.Log($"[GameTimer] 计时停止: {CurrentTime:F2}秒");
+        Debug.Log($"[GameTimer] 计时停止: {CurrentTime:F2}秒");
     }
     
     /// <summary>
