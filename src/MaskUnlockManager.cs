@@ -38,7 +38,7 @@ public class MaskUnlockManager : MonoBehaviour
             maskManager = GetComponent<MaskManager>();
         }
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < unlockedMasks.Length; i++)
         {
             // A shorter initiallyUnlocked array leaves the remaining slots locked, and entries
             // past index 3 are ignored.
@@ -83,7 +83,7 @@ public class MaskUnlockManager : MonoBehaviour
     /// </summary>
     public void ResetUnlocks()
     {
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < unlockedMasks.Length; i++)
         {
             unlockedMasks[i] = i < initiallyUnlocked.Length && initiallyUnlocked[i];
         }
