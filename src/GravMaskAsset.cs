@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[CreateAssetMenuAttribute(menuName = "MASK/Grav")]
+[CreateAssetMenu(menuName = "MASK/Grav")]
 public class GravMaskAsset : MaskAsset
 {
     [Range(0.1f, 1f)] public float lowGravity = 0.45f;   // 装备后的默认重力倍率

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[CreateAssetMenuAttribute(menuName="MASK/Hack")]
+[CreateAssetMenu(menuName="MASK/Hack")]
 public class HackMaskAsset : MaskAsset
 {
     public LayerMask hackLayer;

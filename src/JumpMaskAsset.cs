@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[CreateAssetMenuAttribute(menuName = "MASK/Jump")]
+[CreateAssetMenu(menuName = "MASK/Jump")]
 public class JumpMaskAsset : MaskAsset
 {
     public int extraAirJumps = 1;
