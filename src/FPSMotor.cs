@@ -52,7 +52,7 @@ public class FPSMotor : MonoBehaviour, IPlayerMotor
     public float planarSpeedCap = 999f; // keep large to disable
 
     [Header("Boost (Hack 强化 - 只能拥有一种)")]
-    [HideInInspector] public int currentBoostType; // 0=none, 1=DashSpeed, 2=DashDuration, 3=JumpHeight, 4=AirJump, 5=HoldGravity
+    [HideInInspector] public int currentBoostType; // (int)HackableBoost.BoostType: 0=None, 1=DashBoost, 2=JumpBoost, 3=GravityBoost
     [HideInInspector] public float dashSpeedBoost;
     [HideInInspector] public float dashDurationBoost;
     [HideInInspector] public float jumpHeightBoost;
@@ -333,8 +333,7 @@ public class FPSMotor : MonoBehaviour, IPlayerMotor
         if (speedOverrides.Count > 0)
         {
             // Only the most recently pushed override counts; the result is never below 0.1.
-            float spd = Mathf.Max(0.1f, speedOverrides[speedOverrides.Count - 1]());
-            return spd;
+            return Mathf.Max(0.1f, speedOverrides[speedOverrides.Count - 1]());
         }
         return isSprinting ? sprintSpeed : baseMoveSpeed;
     }
