@@ -139,10 +139,10 @@ public class FPSLook : MonoBehaviour
             // second.
             sprintShakeTime += Time.deltaTime * sprintShakeFrequency;
             float sprintShake = Mathf.Sin(sprintShakeTime) * sprintShakeAmplitude;
-            float sprintShake2 = Mathf.Sin(sprintShakeTime * 2f) * sprintShakeAmplitude * 0.3f; // 细微的垂直抖动
+            float sprintTilt = Mathf.Sin(sprintShakeTime * 2f) * sprintShakeAmplitude * 0.3f; // 细微的垂直抖动
             
             offset.x += sprintShake; // 左右颤抖
-            offset.z += sprintShake2; // 细微的倾斜
+            offset.z += sprintTilt; // 细微的倾斜
         }
         
         return offset;
