@@ -57,7 +57,7 @@ public class Halo_Trigger : MonoBehaviour
             //. You can simply make it to wait a certain amount of time and after disabling the renderer which contains the effect
             // or use an event at the end of the animation
             //also you can use a anim.GetCurrentAnimatorClipInfo
-            StartCoroutine(Example());
+            StartCoroutine(HideRenderersAfterDelay());
           
             
         }
@@ -68,7 +68,7 @@ public class Halo_Trigger : MonoBehaviour
     /// Hides all child renderers after a fixed 0.5 second delay, meant to match the length of the
     /// reverse animation.
     /// </summary>
-    IEnumerator Example()
+    IEnumerator HideRenderersAfterDelay()
     {
         // If the reverse clip is longer than 0.5 seconds, its tail is cut off by the hide below.
         yield return new WaitForSeconds(0.5f);
