@@ -257,14 +257,14 @@ public class LevelManager : MonoBehaviour
 
         // 开始异步加载
         AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName);
-        // Dividing by 0.9 maps Unity's load range to 0–1, for example a raw progress of 0.45 shows
-        // as 0.5.
         operation.allowSceneActivation = true;
 
         // 等待加载完成
         while (!operation.isDone)
         {
             // Unity的progress在0.9时表示加载完成但未激活
+            // Dividing by 0.9 maps Unity's load range to 0–1, for example a raw progress of 0.45
+            // shows as 0.5.
             LoadingProgress = Mathf.Clamp01(operation.progress / 0.9f);
 
             // 触发进度事件
